@@ -300,22 +300,41 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Marsaglia's xorshift128, seeded as the engine seeds it.</summary>
     public static class Random
     {
-        private static System.Random _rng = new System.Random();
+        private static uint _x, _y, _z, _w;
+
+        static Random()
+        {
+            InitState(Environment.TickCount);
+        }
 
         /// <summary>Seeds the generator so that a run can be repeated.</summary>
         public static void InitState(int seed)
         {
-            _rng = new System.Random(seed);
+            _x = (uint)seed;
+            _y = _x * 1812433253u + 1u;
+            _z = _y * 1812433253u + 1u;
+            _w = _z * 1812433253u + 1u;
         }
 
-        public static float value => (float)_rng.NextDouble();
+        private static uint Next()
+        {
+            uint t = _x ^ (_x << 11);
+            _x = _y;
+            _y = _z;
+            _z = _w;
+            return _w = _w ^ (_w >> 19) ^ t ^ (t >> 8);
+        }
+
+        /// <summary>0 to 1, both inclusive.</summary>
+        public static float value => Next() / (float)uint.MaxValue;
 
         /// <summary>The upper bound is exclusive; an empty range gives min.</summary>
-        public static int Range(int min, int max) => max <= min ? min : min + _rng.Next(max - min);
+        public static int Range(int min, int max) => max <= min ? min : min + (int)(Next() % (uint)(max - min));
 
         /// <summary>Both bounds are inclusive.</summary>
-        public static float Range(float min, float max) => min + (float)(_rng.NextDouble() * (max - min));
+        public static float Range(float min, float max) => min + value * (max - min);
     }
 }
