@@ -155,7 +155,6 @@ namespace BepInEx.Configuration
         private readonly List<(string Section, string Key, string Value)> _orphans = new List<(string, string, string)>();
 
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
@@ -177,7 +176,7 @@ namespace BepInEx.Configuration
                 _orphans.RemoveAt(orphan);
             }
             _entries.Add(entry);
-            if (SaveOnConfigSet) Save();
+            Save();
             return entry;
         }
 

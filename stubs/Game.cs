@@ -123,10 +123,7 @@ public sealed class GameDirector : MonoBehaviour
     public enum gameState
     {
         Load,
-        Start,
         Main,
-        Outro,
-        End,
     }
 
     public static GameDirector instance;

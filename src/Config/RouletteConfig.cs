@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -14,8 +15,8 @@ namespace MonsterRoulette.Config
     {
         private const string MonstersSection = "Monsters";
         private const string MonsterDescription =
-            "A monster for the wheel: 'Name = enabled, weight', for example 'Gnome = true, 2'. Enabled is true or false; " +
-            "the weight, above 0, makes the monster more likely. A shorter name matches the first monster whose name holds it.";
+            "A monster for the wheel: 'enabled, weight', for example 'true, 2'; a higher weight makes it more likely. " +
+            "A shorter name matches the first monster whose name holds it.";
 
         /// <summary>Section, RouletteSettings field and description of each plain entry, in file order.</summary>
         private static readonly (string Section, string Field, string Description)[] Entries =
@@ -67,11 +68,12 @@ namespace MonsterRoulette.Config
             foreach (var (section, name, description) in Entries)
             {
                 FieldInfo field = typeof(RouletteSettings).GetField(name);
-                ConfigEntryBase entry = field.GetValue(defaults) switch
+                object value = field.GetValue(defaults);
+                ConfigEntryBase entry = value switch
                 {
                     int i => config.Bind(section, name, i, description),
                     float f => config.Bind(section, name, f, description),
-                    _ => config.Bind(section, name, (bool)field.GetValue(defaults), description),
+                    _ => config.Bind(section, name, (bool)value, description),
                 };
                 Plain.Add((entry, field));
             }
@@ -89,13 +91,13 @@ namespace MonsterRoulette.Config
         /// Adds each name that isPresent says is absent to the [Monsters] section as a disabled entry of
         /// weight 1; the file is written only when something was added.
         /// </summary>
-        public static void AddMissingMonsters(List<string> names, System.Func<string, bool> isPresent)
+        public static void AddMissingMonsters(List<string> names, Func<string, bool> isPresent)
         {
             bool added = false;
             foreach (string name in names)
             {
                 if (isPresent(name)) continue;
-                Current.monsters.Add(ToMonster(BindMonster(name, "false, 1")));
+                Current.monsters.Add(ToMonster(BindMonster(name)));
                 added = true;
             }
             if (added) _file.Save();
@@ -106,13 +108,13 @@ namespace MonsterRoulette.Config
             // The player's own monster entries are unknown to the loader until they are bound, so
             // their keys are taken from the file itself.
             string section = null;
-            foreach (string raw in File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0])
+            foreach (string raw in File.Exists(FilePath) ? File.ReadAllLines(FilePath) : Array.Empty<string>())
             {
                 string line = raw.Trim();
                 if (line.StartsWith('[') && line.EndsWith(']'))
                     section = line[1..^1].Trim();
                 else if (section == MonstersSection && !line.StartsWith('#') && line.IndexOf('=') > 0)
-                    BindMonster(line[..line.IndexOf('=')].Trim(), "true, 1");
+                    BindMonster(line[..line.IndexOf('=')].Trim());
             }
 
             var settings = new RouletteSettings();
@@ -123,12 +125,13 @@ namespace MonsterRoulette.Config
             Current = settings;
         }
 
-        private static ConfigEntry<string> BindMonster(string name, string value)
+        /// <summary>A monster the file does not have yet is written disabled, with weight 1.</summary>
+        private static ConfigEntry<string> BindMonster(string name)
         {
             ConfigEntry<string> entry = Monsters.Find(m => m.Definition.Key == name);
             if (entry == null)
             {
-                entry = _file.Bind(MonstersSection, name, value, MonsterDescription);
+                entry = _file.Bind(MonstersSection, name, "false, 1", MonsterDescription);
                 Monsters.Add(entry);
             }
             return entry;

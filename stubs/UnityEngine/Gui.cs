@@ -75,25 +75,27 @@ namespace UnityEngine
         /// <summary>Every label drawn in the last frame, in order.</summary>
         public static IReadOnlyList<string> Labels => _labels;
 
-        /// <summary>Textures drawn in the last frame.</summary>
-        public static int TexturesDrawn { get; private set; }
-
         internal static void BeginFrame()
         {
             _labels.Clear();
-            TexturesDrawn = 0;
             matrix = Matrix4x4.identity;
             color = Color.white;
         }
 
         public static void Label(Rect position, string text, GUIStyle style) => _labels.Add(text);
 
-        public static void DrawTexture(Rect position, Texture image) => TexturesDrawn++;
+        public static void DrawTexture(Rect position, Texture image)
+        {
+        }
 
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) => TexturesDrawn++;
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend)
+        {
+        }
 
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect,
-            Color color, float borderWidth, float borderRadius) => TexturesDrawn++;
+            Color color, float borderWidth, float borderRadius)
+        {
+        }
     }
 
     public static class GUIUtility

@@ -87,7 +87,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float deltaTime { get; internal set; }
         public static double realtimeSinceStartupAsDouble { get; internal set; }
     }
 
@@ -108,7 +107,6 @@ namespace UnityEngine
         /// <summary>Advances the clocks, then runs Update, OnGUI and the coroutines once.</summary>
         public static void Step(float deltaTime)
         {
-            Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Time.unscaledTime += deltaTime;
             Time.realtimeSinceStartupAsDouble += deltaTime;
