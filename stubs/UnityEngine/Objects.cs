@@ -84,7 +84,7 @@ namespace UnityEngine
         private static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
         {
             var copy = new GameObject(source.name) { layer = source.layer, hideFlags = source.hideFlags };
-            copy.SetActiveQuietly(source.activeSelf);
+            copy.SetActive(source.activeSelf);
             Transform from = source.transform, to = copy.transform;
             to.localPosition = from.localPosition;
             to.localRotation = from.localRotation;
@@ -150,8 +150,6 @@ namespace UnityEngine
         public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value) => _active = value;
-
-        internal void SetActiveQuietly(bool value) => _active = value;
 
         internal Component Attach(Component c)
         {
