@@ -27,8 +27,6 @@ namespace Photon.Realtime
     public enum ReceiverGroup
     {
         Others = 0,
-        All = 1,
-        MasterClient = 2,
     }
 
     public sealed class RaiseEventOptions

@@ -6,27 +6,23 @@ namespace UnityEngine
 {
     public enum FontStyle
     {
-        Normal,
-        Bold,
+        Bold = 1,
     }
 
     public enum TextAnchor
     {
-        UpperLeft,
         MiddleCenter = 4,
     }
 
     public enum TextClipping
     {
         Overflow,
-        Clip,
     }
 
     public enum ScaleMode
     {
         StretchToFill,
-        ScaleAndCrop,
-        ScaleToFit,
+        ScaleToFit = 2,
     }
 
     public sealed class GUIStyleState

@@ -52,8 +52,6 @@ namespace UnityEngine
                     go.transform.SetParent(null, false);
                     GameObject.All.Remove(go);
                     break;
-                case Transform:
-                    throw new InvalidOperationException("Destroying the transform component is not allowed.");
                 case Component c:
                     c.gameObject.Components.Remove(c);
                     break;
@@ -67,7 +65,7 @@ namespace UnityEngine
         /// </summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
+            var source = (GameObject)(Object)original;
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(source, map);
             copy.name = source.name + "(Clone)";

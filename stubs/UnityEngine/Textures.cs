@@ -19,8 +19,7 @@ namespace UnityEngine
 
     public enum FilterMode
     {
-        Point,
-        Bilinear,
+        Bilinear = 1,
     }
 
     public class Texture : Object
