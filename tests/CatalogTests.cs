@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using MonsterRoulette.Config;
 using MonsterRoulette.Core;
@@ -20,8 +21,10 @@ public class CatalogTests
         try
         {
             World.Start("Crawler = false, 1", "Shade = true, 0", "Ghoul = true, 2", "Wraith = true, 1", "rait = true, 5", "Droid = true, 1");
-            RouletteConfig.Current.monsters.Add(new MonsterEntry(" ", 3f));
+            RouletteConfig.Current.monsters.AddRange(new[] { new MonsterEntry(" ", 3f), null, new MonsterEntry("", 3f) });
             List<MonsterOption> options = MonsterCatalog.Resolve(RouletteConfig.Current);
+            // Blank and null entries make no monster count as present in the file.
+            Assert.Contains("Brute = false, 1", File.ReadAllText(RouletteConfig.FilePath));
             Assert.Equal(new[] { "Ghoul", "Wraith" }, options.ConvertAll(o => o.DisplayName));
             Assert.Equal(new[] { 2f, 1f }, options.ConvertAll(o => o.Weight));
             Assert.Equal(new[] { 2, 3 }, options.ConvertAll(o => o.Tier));

@@ -173,10 +173,12 @@ namespace MonsterRoulette.Spawning
             foreach (var k in known)
                 if (!found.Contains(k.DisplayName)) found.Add(k.DisplayName);
             // A monster is treated as present when some entry equals its name or is a substring of
-            // it.
+            // it. Null and blank entries are skipped as in Resolve: a blank name is a substring of
+            // every name.
             RouletteConfig.AddMissingMonsters(found, display => s.monsters.Exists(m =>
-                string.Equals(m.name, display, StringComparison.OrdinalIgnoreCase) ||
-                display.IndexOf(m.name, StringComparison.OrdinalIgnoreCase) >= 0));
+                m != null && !string.IsNullOrWhiteSpace(m.name) &&
+                (string.Equals(m.name, display, StringComparison.OrdinalIgnoreCase) ||
+                display.IndexOf(m.name, StringComparison.OrdinalIgnoreCase) >= 0)));
             return RouletteConfig.Current;
         }
 

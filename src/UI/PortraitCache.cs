@@ -444,7 +444,10 @@ namespace MonsterRoulette.UI
                 tex.filterMode = FilterMode.Bilinear;
                 tex.ReadPixels(new Rect(0f, 0f, Size, Size), 0, 0);
                 tex.Apply();
-                return HasContent(tex) ? tex : null;
+                if (HasContent(tex)) return tex;
+                // A blank photo is never cached, so it is destroyed here instead of staying in memory.
+                UnityEngine.Object.DestroyImmediate(tex);
+                return null;
             }
             finally
             {
