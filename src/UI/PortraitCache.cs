@@ -23,8 +23,7 @@ namespace MonsterRoulette.UI
         private const int Size = 256;
         private static readonly Vector3 StudioPos = new Vector3(0f, -4000f, 0f);
         /// <summary>
-        /// Everything in the studio goes on layer 31, and the camera and lights use a mask of only
-        /// bit 31, so changing this also means changing those masks.
+        /// Everything in the studio goes on this layer, and the camera and lights see only it.
         /// </summary>
         private const int StudioLayer = 31;
 
@@ -403,8 +402,7 @@ namespace MonsterRoulette.UI
             var cam = camGo.AddComponent<Camera>();
             // Disabled so the camera renders only on the explicit Render call.
             cam.enabled = false;
-            // int.MinValue has only bit 31 set, which matches StudioLayer.
-            cam.cullingMask = int.MinValue; // studio layer only
+            cam.cullingMask = 1 << StudioLayer; // studio layer only
             cam.clearFlags = CameraClearFlags.SolidColor;
             // A transparent background leaves alpha 0 wherever the monster is absent, which
             // HasContent relies on.
@@ -470,8 +468,8 @@ namespace MonsterRoulette.UI
             l.type = LightType.Directional;
             l.color = col;
             l.intensity = intensity;
-            // The lights affect only layer 31 and so never light the game scene.
-            l.cullingMask = int.MinValue;
+            // The lights affect only the studio layer and so never light the game scene.
+            l.cullingMask = 1 << StudioLayer;
             l.shadows = LightShadows.None;
         }
 

@@ -102,8 +102,8 @@ namespace MonsterRoulette.UI
 
         private float AngleB(float t, out float speed)
         {
-            // Wheel B spins 0.6 s longer than wheel A, so it stops and clonks after A.
-            return WheelRenderer.Angle(t, _evt.MonsterSpinStart, _evt.MonsterSpin + 0.6f, _finalB, _evt.MonsterLabels.Length, out speed);
+            // Wheel B spins SecondReelDelay longer than wheel A, so it stops and clonks after A.
+            return WheelRenderer.Angle(t, _evt.MonsterSpinStart, _evt.MonsterSpin + RouletteEvent.SecondReelDelay, _finalB, _evt.MonsterLabels.Length, out speed);
         }
 
         private float AngleCount(float t, out float speed)
@@ -209,7 +209,7 @@ namespace MonsterRoulette.UI
             float w = Screen.width, h = Screen.height;
 
             // Overall fade-in / fade-out
-            float fade = t > _evt.SpawnAt ? 1f - Mathf.Clamp01((t - _evt.SpawnAt) / 0.6f) : 1f;
+            float fade = t > _evt.SpawnAt ? 1f - Mathf.Clamp01((t - _evt.SpawnAt) / RouletteEvent.FadeOut) : 1f;
             float fadeIn = Mathf.Clamp01(t / 0.35f) * fade;
 
             float time = Time.unscaledTime;
