@@ -75,7 +75,7 @@ namespace MonsterRoulette.Config
         // - alertMonstersToPlayers: spawned monsters are made aware of the players.
         // - useAllEnemiesWhenListEmpty: with an empty monster list, every enemy is used.
         // - onlyRouletteMonsters: keep the round to roulette monsters only.
-        // - keepMonstersSpawned: monsters that fail to spawn are spawned again.
+        // - keepMonstersSpawned: spawned monsters are kept from despawning.
         public float minSpawnDistanceFromPlayers = 18f;
         public float delayBetweenSpawns = 0.35f;
         public bool alertMonstersToPlayers = true;

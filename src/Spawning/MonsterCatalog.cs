@@ -182,7 +182,7 @@ namespace MonsterRoulette.Spawning
             return RouletteConfig.Current;
         }
 
-        /// <summary>Every enemy the game knows, for the config editor.</summary>
+        /// <summary>Every enemy the game knows, for the portrait cache.</summary>
         public static List<KeyValuePair<string, EnemySetup>> AllEnemies()
         {
             var list = new List<KeyValuePair<string, EnemySetup>>();

@@ -6,7 +6,8 @@ namespace MonsterRoulette.UI
 {
     /// <summary>
     /// The roulette UI: when a monster roll happens, a casino-style wheel-of-fortune spins.
-    /// Spin A reveals the monster, spin B reveals how many, then a countdown reminds you to flee.
+    /// Spin A reveals the monster (spin B the second one on a Mega), the count wheel reveals how
+    /// many, then a countdown reminds you to flee.
     /// Special rolls get the full megaphone treatment; Megas run two monster wheels.
     /// </summary>
     internal sealed class RouletteUI : MonoBehaviour
@@ -59,7 +60,7 @@ namespace MonsterRoulette.UI
             _red = Solid(new Color(0.9f, 0.02f, 0.02f));
         }
 
-        /// <summary>Called by <see cref="RouletteCore"/> when a roll begins.</summary>
+        /// <summary>Called by <see cref="Network.RouletteNetwork"/> when a roll begins.</summary>
         public void Play(RouletteEvent evt)
         {
             _evt = evt;
@@ -84,7 +85,7 @@ namespace MonsterRoulette.UI
             PortraitCache.EnsureAll(evt.MonsterLabels);
         }
 
-        private float T
+        private float Elapsed
         {
             get
             {
@@ -132,7 +133,7 @@ namespace MonsterRoulette.UI
             if (_evt == null) return;
             // Leaving the level drops the roll entirely.
             if (!SemiFunc.RunIsLevel()) { _evt = null; return; }
-            float t = T;
+            float t = Elapsed;
             if (t < 0f) return; // synchronized but not started yet
             if (t > _evt.End) { _evt = null; return; }
 
@@ -197,7 +198,7 @@ namespace MonsterRoulette.UI
         private void OnGUI()
         {
             if (_evt == null) return;
-            float t = T;
+            float t = Elapsed;
             if (t < 0f || t > _evt.End) return;
 
             // Scale the UI with the screen height and the configured UI scale.
@@ -269,7 +270,7 @@ namespace MonsterRoulette.UI
             float offsetY = (1f - pop) * -120f * scale;
             panel.y += offsetY;
 
-            // Extreme-roll banner
+            // Mega or Extreme banner
             if (_evt.IsSpecial)
             {
                 Color banner = Color.Lerp(AlarmRed, AlarmGold, throb);

@@ -236,19 +236,19 @@ namespace MonsterRoulette.UI
             // first 30% of the segment.
             float kick = segPos < 0.3f ? 1f - segPos / 0.3f : 0f;
             // Kick strength grows from 30% to 100% as speed rises to 400 deg/s, up to a 28° tilt.
-            float pinFlip = Mathf.Clamp01(speed / 400f) * 0.7f + 0.3f;
-            float pinA = speed > 1f ? kick * 28f * pinFlip : 0f;
+            float kickStrength = Mathf.Clamp01(speed / 400f) * 0.7f + 0.3f;
+            float pinA = speed > 1f ? kick * 28f * kickStrength : 0f;
             float pinWidth = r * 0.20f, pinH = pinWidth * 1.3f;
             // The pointer overlaps the rim by 35% of its own height.
-            float outerR = rect.y; // the rim touches the top of the rect
-            var py = new Vector2(c.x, outerR - pinH * 0.35f);
+            float rimTop = rect.y; // the rim touches the top of the rect
+            var pinPivot = new Vector2(c.x, rimTop - pinH * 0.35f);
 
-            GUIUtility.RotateAroundPivot(pinA, py);
+            GUIUtility.RotateAroundPivot(pinA, pinPivot);
             Color lc = special
                 ? Color.Lerp(new Color(1f, 0.25f, 0.15f), new Color(1f, 0.85f, 0.25f), 0.5f + 0.5f * Mathf.Sin(time * 10f))
                 : Color.white;
             GUI.color = new Color(lc.r, lc.g, lc.b, alpha);
-            GUI.DrawTexture(new Rect(py.x - pinWidth / 2f, py.y, pinWidth, pinH), Pointer);
+            GUI.DrawTexture(new Rect(pinPivot.x - pinWidth / 2f, pinPivot.y, pinWidth, pinH), Pointer);
             GUI.color = prevColor;
             GUI.matrix = old;
         }
