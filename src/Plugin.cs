@@ -56,11 +56,10 @@ namespace MonsterRoulette
                         // none, starts the roulette.
                         if (args != null && args.Length > 0 && args[0].ToLowerInvariant() == "portraits")
                         {
-                            string folder;
                             // Renders every missing portrait synchronously on this call.
-                            int cnt = PortraitCache.ExportAll(out folder);
+                            int count = PortraitCache.ExportAll(out _);
                             SemiFunc.UIFocusText(
-                                $"Saved {cnt} portraits to BepInEx/MonsterRoulette/portraits",
+                                $"Saved {count} portraits to BepInEx/MonsterRoulette/portraits",
                                 Color.white, Color.green, 4f);
                             return;
                         }

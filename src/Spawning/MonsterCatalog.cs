@@ -106,7 +106,7 @@ namespace MonsterRoulette.Spawning
             var modded = new HashSet<EnemySetup>();
             try
             {
-                foreach (var e in global::REPOLib.Modules.Enemies.RegisteredEnemies)
+                foreach (var e in Enemies.RegisteredEnemies)
                     if (e) modded.Add(e);
             }
             catch (Exception e) { Plugin.Log.LogDebug($"Could not read REPOLib enemies: {e.Message}"); }

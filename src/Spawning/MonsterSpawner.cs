@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using MonsterRoulette.Config;
+using REPOLib.Modules;
 using UnityEngine;
 
 namespace MonsterRoulette.Spawning
@@ -11,7 +13,7 @@ namespace MonsterRoulette.Spawning
         /// Spawns <paramref name="count"/> copies of <paramref name="setup"/> at well spread level points,
         /// staggered a little so the level is not flooded all at once.
         /// </summary>
-        public static IEnumerator SpawnGroup(EnemySetup setup, int count, Config.RouletteSettings s)
+        public static IEnumerator SpawnGroup(EnemySetup setup, int count, RouletteSettings s)
         {
             if (!SemiFunc.IsMasterClientOrSingleplayer() || !setup) yield break;
 
@@ -30,7 +32,7 @@ namespace MonsterRoulette.Spawning
                 {
                     // Only calls that return parents count as spawned. A throwing spawn is logged,
                     // the loop goes on, and the delay still applies.
-                    var parents = global::REPOLib.Modules.Enemies.SpawnEnemy(setup, point, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), false);
+                    var parents = Enemies.SpawnEnemy(setup, point, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), false);
                     if (parents != null && parents.Count > 0)
                     {
                         spawned++;

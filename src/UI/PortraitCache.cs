@@ -38,10 +38,9 @@ namespace MonsterRoulette.UI
 
         public static Texture2D Get(string name)
         {
-            Texture2D t;
             // Returns null for a null name, an unknown name, or a texture Unity has already
             // destroyed.
-            return name != null && Portraits.TryGetValue(name, out t) && t != null ? t : null;
+            return name != null && Portraits.TryGetValue(name, out Texture2D t) && t != null ? t : null;
         }
 
         /// <summary>Renders at most one portrait per call.</summary>

@@ -64,12 +64,11 @@ namespace MonsterRoulette.UI
             if (_portraitStyle == null)
                 _portraitStyle = new GUIStyle(GUI.skin.label) { fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, clipping = TextClipping.Overflow };
             // The cached style is shared, so font size and colour are set on every call.
-            GUIStyle st = _portraitStyle;
-            st.fontSize = Mathf.Max(8, Mathf.RoundToInt(r.height * 0.34f));
+            _portraitStyle.fontSize = Mathf.Max(8, Mathf.RoundToInt(r.height * 0.34f));
             // Keeps 60% of the body colour plus 0.4, lightening the initials so they stand out on
             // the darkened body.
-            st.normal.textColor = new Color(body.r * 0.6f + 0.4f, body.g * 0.6f + 0.4f, body.b * 0.6f + 0.4f, alpha);
-            GUI.Label(new Rect(r.x, r.y + r.height * 0.28f, r.width, r.height * 0.7f), Initials(name), st);
+            _portraitStyle.normal.textColor = new Color(body.r * 0.6f + 0.4f, body.g * 0.6f + 0.4f, body.b * 0.6f + 0.4f, alpha);
+            GUI.Label(new Rect(r.x, r.y + r.height * 0.28f, r.width, r.height * 0.7f), Initials(name), _portraitStyle);
         }
 
         /// <summary>Label with a dark drop shadow so it reads over the spinning stripes.</summary>
